@@ -3,7 +3,7 @@ using System.IO.Ports;
 using System.Threading;
 using System.Text.RegularExpressions;
 
-using AT388ConfigUtil.Diagnostics;
+using EvdaRioLib.Diagnostics;
 
 namespace AT388ConfigUtil
 {

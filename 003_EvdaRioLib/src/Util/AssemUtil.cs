@@ -3,7 +3,7 @@ using System.IO;
 using System.Reflection;
 
 
-namespace AT388ConfigUtil.Util
+namespace EvdaRioLib.Util
 {
     /// <summary>
     /// Reports name, version and folder for a given assembly or, by default, for the assembly that

@@ -6,10 +6,10 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 
-using AT388ConfigUtil.Util;
+using EvdaRioLib.Util;
 
 
-namespace AT388ConfigUtil.Diagnostics
+namespace EvdaRioLib.Diagnostics
 {
     /// <summary>
     /// Static logger: messages at or below Level are queued by callers and written by one
