@@ -17,7 +17,7 @@ case "${1:-}" in
 esac
 shift
 
-if ! ip netns list | grep -qw evdario; then
+if [ ! -e /var/run/netns/evdario ]; then
     ip netns add evdario
     ip netns exec evdario ip link set lo up
     ip netns exec evdario ip link set lo multicast on

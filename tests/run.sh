@@ -16,8 +16,10 @@ gcc -shared -fPIC -O2 -o stubs/SerialPort/libserialshim.so stubs/SerialPort/seri
 dotnet build EvdaRio.slnx
 
 ns=evdario-test-$$
+home=$(mktemp -d)    # the tests' own registry: Mono keeps it under HOME
 cleanup() {
     ip netns del "$ns" 2>/dev/null || true
+    rm -rf "$home"
     [ -n "${xvfb:-}" ] && kill "$wm" "$xvfb" 2>/dev/null || true
 }
 trap cleanup EXIT
@@ -35,5 +37,5 @@ ip netns add "$ns"
 ip netns exec "$ns" ip link set lo up
 ip netns exec "$ns" ip link set lo multicast on
 ip netns exec "$ns" ip route add 224.0.0.0/4 dev lo src 127.0.0.1
-ip netns exec "$ns" env MONO_IOMAP=all LD_PRELOAD="$PWD/stubs/SerialPort/libserialshim.so" \
+ip netns exec "$ns" env HOME="$home" DOTNET_CLI_HOME="$HOME" MONO_IOMAP=all LD_PRELOAD="$PWD/stubs/SerialPort/libserialshim.so" \
     dotnet test tests/EvdaRio.Tests --no-build "$@"

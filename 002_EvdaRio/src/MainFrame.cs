@@ -379,6 +379,10 @@ namespace EvdaRio
 			// 환경설정을 저장합니다.
 			SaveConfig();
 
+			// The tray icon is let go while the message loop still runs; Mono does not dispose the
+			// closed form, and the icon's finalizer at exit then hangs or fails on the X connection.
+			notifyIcon.Dispose();
+
 			ATrace.WriteLine(TAG, INFO, @"INFO. MainFrame_FormClosing()");
 		}
 
