@@ -24,6 +24,7 @@ namespace EvdaRio.Tests
             var request = (HttpWebRequest)WebRequest.Create(string.Format("http://127.0.0.1:{0}{1}", port, path));
             request.Timeout = 60000;
             request.Proxy = null;
+            request.KeepAlive = false;
             try
             {
                 using (var response = (HttpWebResponse)request.GetResponse())

@@ -60,6 +60,7 @@ namespace EvdaRio.Tests
         {
             using (var reader = new FakeReader())
             {
+                GlobalData.LoadData();
                 GlobalData.Method = ConnectionMethod.Network;
                 GlobalData.Address = "127.0.0.1";
                 GlobalData.Port = reader.Port;
@@ -97,6 +98,7 @@ namespace EvdaRio.Tests
         {
             string device = NewFolder(), local = NewFolder(), remote = Path.Combine(device, "Program Files", "Reader Client");
             Environment.SetEnvironmentVariable("RAPI_DEVICE_PATH", device);
+            GlobalData.LoadData();
             GlobalData.LocalPath = local;
             GlobalData.RemotePath = @"\Program Files\Reader Client";
             GlobalData.SaveData();

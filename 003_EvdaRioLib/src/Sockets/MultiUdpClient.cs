@@ -141,13 +141,13 @@ namespace EvdaRioLib.Sockets
                 return;
             }
 
-            // The next receive is started before the handler runs, so a slow handler does not
-            // hold up the socket.
-            m_Client.BeginReceive(EndReceive, null);
-
+            // The next receive starts after the handler, so datagrams are raised in the order
+            // they came.
             var handler = Receive;
             if (handler != null)
                 handler(this, new ReceiveEventArgs(endPoint, Encoding.UTF8.GetString(data)));
+
+            m_Client.BeginReceive(EndReceive, null);
         }
 
         #endregion Private methods
