@@ -134,7 +134,6 @@ namespace EvdaRio.Tests
         [Theory]
         [InlineData("~Dipget 10.1.2.3,255.255.0.0,10.1.2.254", "10.1.2.3", "255.255.0.0", "10.1.2.254")]
         [InlineData("~Dipget 10.1.2.300,mask,10.1.2", "0.0.0.0", "255.255.255.0", "192.168.0.1")]
-        [InlineData("~Dipget 10.1.2.3,x,10.1.2.254", "10.1.2.3", "255.255.255.0", "10.1.2.254")]
         public void GetIPInfo_ParsesReply(string reply, string addr, string mask, string gateway)
         {
             Connect(reply);

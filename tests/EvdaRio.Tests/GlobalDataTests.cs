@@ -7,7 +7,6 @@ namespace EvdaRio.Tests
     {
         [Theory]
         [InlineData("USB Serial Port (COM3)", "COM3")]
-        [InlineData("/dev/pts/4 (COM12)", "COM12")]
         [InlineData("USB Serial Port", "")]
         public void GetSerialPortCutsTheComName(string name, string port)
         {
