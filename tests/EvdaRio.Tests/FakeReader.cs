@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using EvdaRioLib.Util;
 
 namespace EvdaRio.Tests
 {
@@ -101,9 +102,7 @@ namespace EvdaRio.Tests
                 }
 
                 byte[] answer = Encoding.UTF8.GetBytes(m_strAnswer + "\r\nSESSION:" + session + "\r\n");
-                m_Session = new byte[6];
-                for (int i = 0; i < 6; i++)
-                    m_Session[i] = Convert.ToByte(session.Substring(i * 2, 2), 16);
+                m_Session = HexUtil.ToArray(session);
                 m_Stream.Write(answer, 0, answer.Length);
                 m_LoggedIn.Set();
 

@@ -35,7 +35,7 @@ namespace EvdaRio.Tests
             var thread = new Thread(() => main.Invoke(null, null));
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
-            typeof(EvdaRioLib.Diagnostics.ATrace).GetField("OutputLog", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            UiThread.DetachTraceViews();
             thread.Start();
 
             string state = null;

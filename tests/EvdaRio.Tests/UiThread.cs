@@ -18,9 +18,7 @@ namespace EvdaRio.Tests
 
         public UiThread(Func<Form> create)
         {
-            // ATrace raises OutputLog with BeginInvoke, which takes one handler only, and every
-            // LogView attaches one for good: the views of earlier tests are let go here.
-            typeof(ATrace).GetField("OutputLog", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            DetachTraceViews();
 
             var loaded = new ManualResetEventSlim();
             m_Thread = new Thread(() =>
@@ -38,6 +36,15 @@ namespace EvdaRio.Tests
         }
 
         public Form Form { get; private set; }
+
+        /// <summary>
+        /// ATrace raises OutputLog with BeginInvoke, which takes one handler only, and every
+        /// LogView attaches one for good: the views of earlier tests are let go here.
+        /// </summary>
+        public static void DetachTraceViews()
+        {
+            typeof(ATrace).GetField("OutputLog", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
 
         public T Field<T>(string name)
         {
