@@ -134,28 +134,29 @@ namespace EvdaRioLib.Interface.Device {
 			if( m_Client == null && m_Stream == null && m_RecvThread == null )
 				return;
 
-			if( m_Stream != null )
+			// The user's Close and the receive thread's Close(error) can run at once: each field is
+			// taken once, so only one of them closes it and neither finds it gone halfway.
+			NetworkStream stream = Interlocked.Exchange(ref m_Stream, null);
+			if( stream != null )
 			{
-				m_Stream.Close();
-				m_Stream = null;
+				stream.Close();
 			}
 
-            if (m_Client != null)
+            TcpClient client = Interlocked.Exchange(ref m_Client, null);
+            if (client != null)
             {
-                m_Client.Close();
-                m_Client = null;
+                client.Close();
             }
 
-            if (m_RecvThread != null)
+            Thread recvThread = Interlocked.Exchange(ref m_RecvThread, null);
+            if (recvThread != null)
             {
                 // Close can run on the receive thread itself (from RecvThreadProc or Write);
                 // joining it there would deadlock.
-                if (m_RecvThread.IsAlive && m_RecvThread.ManagedThreadId != Thread.CurrentThread.ManagedThreadId)
+                if (recvThread.IsAlive && recvThread.ManagedThreadId != Thread.CurrentThread.ManagedThreadId)
                 {
-                    m_RecvThread.Join();
+                    recvThread.Join();
                 }
-
-                m_RecvThread = null;
             }
 
 			// An empty error means a deliberate close: always report Disconnected. A non-empty
