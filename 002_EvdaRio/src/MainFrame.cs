@@ -643,7 +643,8 @@ namespace EvdaRio
 			if (this.InvokeRequired) {
 				this.Invoke(m_fnConnect, new object[] { sender, e });
 				// The service thread blocks here until Device_ConnectStateChanged sets m_Wait for
-				// a Connected or Disconnected state. The UI branch below resets m_Wait only when
+				// a Connected or Disconnected state, or Connect() sets it when the option dialog
+				// is cancelled. The UI branch below resets m_Wait only when
 				// the device is disconnected, so if it was already connected, an event left set by
 				// an earlier state change lets this wait return at once.
 				m_Wait.WaitOne();
@@ -815,6 +816,8 @@ namespace EvdaRio
                 if (dlg.ShowDialog() != DialogResult.OK)
 		        {
 		            mnuConnect.Enabled = mnuOption.Enabled = true;
+		            // No state change follows a cancel, so the waiting host call is released here.
+		            m_Wait.Set();
 
                     ATrace.WriteLine(TAG, INFO, @"INFO. mnuConnect_Click() - Canceled connect");
                     return;

@@ -5,8 +5,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using EvdaRio.Data;
+using EvdaRio.Dialogs;
 using Xunit;
 
 namespace EvdaRio.Tests
@@ -90,6 +92,26 @@ namespace EvdaRio.Tests
                     Assert.Equal("Disconnected", Http.Body(SERVICE_PORT, "/Disconnect"));
                     Assert.Equal("Disconnected", Http.Body(SERVICE_PORT, "/CheckState"));
                 }
+            }
+        }
+
+        [Fact]
+        public async Task CancelledConnectDialogAnswersDisconnected()
+        {
+            GlobalData.LoadData();
+            GlobalData.Method = ConnectionMethod.Network;
+            GlobalData.Address = string.Empty;
+            GlobalData.SaveData();
+
+            using (var ui = new UiThread(() => new MainFrame()))
+            {
+                var connect = Task.Run(() => Http.Body(SERVICE_PORT, "/Connect"));
+                OptionDialog dialog = null;
+                Assert.True(ui.WaitFor(() => (dialog = Application.OpenForms.OfType<OptionDialog>().FirstOrDefault()) != null));
+                dialog.Invoke(new Action(() => dialog.DialogResult = DialogResult.Cancel));
+
+                Assert.Equal("Disconnected", await connect);
+                Assert.Equal("Disconnected", Http.Body(SERVICE_PORT, "/CheckState"));
             }
         }
 

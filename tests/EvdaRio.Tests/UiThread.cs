@@ -66,7 +66,7 @@ namespace EvdaRio.Tests
 
         public void Dispose()
         {
-            Form.Invoke(new Action(Form.Close));
+            Form.BeginInvoke(new Action(Form.Close));
             if (!m_Thread.Join(Timeout))
                 throw new TimeoutException("the form did not close");
         }
