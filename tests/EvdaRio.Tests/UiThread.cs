@@ -38,8 +38,8 @@ namespace EvdaRio.Tests
         public Form Form { get; private set; }
 
         /// <summary>
-        /// ATrace raises OutputLog with BeginInvoke, which takes one handler only, and every
-        /// LogView attaches one for good: the views of earlier tests are let go here.
+        /// The LogView that each MainFrame makes is hidden, not closed, and stays a listener of
+        /// ATrace after its form's thread has ended: the views of earlier tests are let go here.
         /// </summary>
         public static void DetachTraceViews()
         {

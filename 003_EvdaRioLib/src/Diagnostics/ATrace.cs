@@ -48,8 +48,8 @@ namespace EvdaRioLib.Diagnostics
         private static Thread m_LogThread = null;
 
         /// <summary>
-        /// Set true by the log thread itself and cleared by Shutdown; the thread drains the queue
-        /// and exits once it is false.
+        /// Set true by StartUp before the log thread starts and cleared by Shutdown; the thread
+        /// drains the queue and exits once it is false.
         /// </summary>
         private static bool m_isAlived = false;
 
@@ -94,6 +94,7 @@ namespace EvdaRioLib.Diagnostics
             m_strLogPath = Path.Combine(Path.GetDirectoryName(assembly.Location), path);
             m_strLogFilePrefix = Path.GetFileNameWithoutExtension(assembly.Location);
             m_Queue = new Queue<LogItem>();
+            m_isAlived = true;
 
             m_LogThread = new Thread(new ThreadStart(LogThread));
             m_LogThread.Start();
@@ -107,8 +108,6 @@ namespace EvdaRioLib.Diagnostics
         {
             if (m_LogThread != null)
             {
-                // If this runs before the log thread has set the flag to true, the thread then
-                // sets it and keeps running, and Join does not return.
                 m_isAlived = false;
                 m_LogThread.Join();
             }
@@ -348,15 +347,19 @@ namespace EvdaRioLib.Diagnostics
 
             Trace.Write(strLog);
 
-            if (OutputLog != null)
+            OutputLogEventHandler outputLog = OutputLog;
+            if (outputLog != null)
             {
                 if (m_fnEndOutputLog == null)
                 {
                     m_fnEndOutputLog = new AsyncCallback(EndOutputLog);
                 }
                 // Listeners run asynchronously on pool threads, so a slow handler does not hold up
-                // the log thread. BeginInvoke works only when a single handler is attached.
-                OutputLog.BeginInvoke(strLog, m_fnEndOutputLog, null);
+                // the log thread. BeginInvoke takes a single handler, so each gets its own call.
+                foreach (OutputLogEventHandler handler in outputLog.GetInvocationList())
+                {
+                    handler.BeginInvoke(strLog, m_fnEndOutputLog, handler);
+                }
             }
 
             if (m_Writer != null)
@@ -390,23 +393,30 @@ namespace EvdaRioLib.Diagnostics
 
         private static void EndOutputLog(IAsyncResult ar)
         {
-            OutputLog.EndInvoke(ar);
+            // A listener that fails, e.g. a view closed meanwhile, is only traced: an exception
+            // left on a pool thread would end the process.
+            try
+            {
+                ((OutputLogEventHandler)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(string.Format("{0} {1} ERROR. ATrace.EndOutputLog()\r\n{2}\r\n{3}",
+                        DateTime.Now.ToString("HH:mm:ss.fff"), TAG, ex.Message, ex.StackTrace));
+            }
         }
 
         /// <summary>
-        /// If the first open fails, the thread exits and m_LogThread stays set, so messages are
-        /// queued and never written.
+        /// If the first open fails, the thread still runs without a file, and messages go only to
+        /// the trace and to listeners.
         /// </summary>
         private static void LogThread()
         {
             LogItem item = null;
 
-            m_isAlived = true;
-
             if (!OpenLogFile())
             {
                 CloseLogFile();
-                return;
             }
 
             while (m_isAlived)
