@@ -10,20 +10,22 @@ using EvdaRioLib.Util;
 namespace EvdaRio.Tests
 {
     /// <summary>
-    /// The reader's side of NetworkDevice's protocol on 127.0.0.1, for one client: the login,
-    /// then frames of six session bytes, a little-endian length and a UTF-8 body. Heartbeats are
-    /// answered so the link stays up.
+    /// The reader's side of NetworkDevice's protocol on 127.0.0.1, for one client at a time: the
+    /// login, then frames of six session bytes, a little-endian length and a UTF-8 body. Heartbeats
+    /// are answered so the link stays up.
     /// </summary>
     internal sealed class FakeReader : IDisposable
     {
         private readonly TcpListener m_Listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly string m_strAnswer;
-        private readonly ManualResetEventSlim m_LoggedIn = new ManualResetEventSlim();
+        private readonly SemaphoreSlim m_Logins = new SemaphoreSlim(0);
+        private volatile bool m_isStopped;
         private TcpClient m_Client;
         private NetworkStream m_Stream;
         private byte[] m_Session;
 
-        /// <param name="answer">status line sent after the login, e.g. "HTTP/1.1 200 OK"</param>
+        /// <param name="answer">status line sent after the login, e.g. "HTTP/1.1 200 OK"; null
+        /// sends none</param>
         public FakeReader(string answer = "HTTP/1.1 200 OK")
         {
             m_strAnswer = answer;
@@ -35,9 +37,25 @@ namespace EvdaRio.Tests
 
         public string Password { get; private set; }
 
-        public bool WaitLogin()
+        /// <summary>
+        /// While set, each new client is hung up on before its login.
+        /// </summary>
+        public bool IsRefusing { get; set; }
+
+        /// <summary>
+        /// Waits, up to the given time, for one more login request.
+        /// </summary>
+        public bool WaitLogin(TimeSpan timeout)
         {
-            return m_LoggedIn.Wait(TimeSpan.FromSeconds(30));
+            return m_Logins.Wait(timeout);
+        }
+
+        /// <summary>
+        /// Drops the link, as a reader that goes away does, and waits for the next client.
+        /// </summary>
+        public void Drop()
+        {
+            m_Client.Close();
         }
 
         public void Send(string text)
@@ -65,6 +83,7 @@ namespace EvdaRio.Tests
 
         public void Dispose()
         {
+            m_isStopped = true;
             m_Listener.Stop();
             if (m_Client != null)
                 m_Client.Close();
@@ -83,9 +102,21 @@ namespace EvdaRio.Tests
 
         private void Serve()
         {
+            while (!m_isStopped)
+                Accept();
+        }
+
+        private void Accept()
+        {
             try
             {
-                m_Client = m_Listener.AcceptTcpClient();
+                var client = m_Listener.AcceptTcpClient();
+                if (IsRefusing)
+                {
+                    client.Close();
+                    return;
+                }
+                m_Client = client;
                 m_Stream = m_Client.GetStream();
 
                 var reader = new StreamReader(m_Stream, Encoding.UTF8);
@@ -101,10 +132,13 @@ namespace EvdaRio.Tests
                     }
                 }
 
+                m_Logins.Release();
+                if (m_strAnswer == null)
+                    return;
+
                 byte[] answer = Encoding.UTF8.GetBytes(m_strAnswer + "\r\nSESSION:" + session + "\r\n");
                 m_Session = HexUtil.ToArray(session);
                 m_Stream.Write(answer, 0, answer.Length);
-                m_LoggedIn.Set();
 
                 // Every frame from the device is a heartbeat: answer each with one.
                 byte[] header = new byte[8];

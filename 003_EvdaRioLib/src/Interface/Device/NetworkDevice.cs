@@ -120,8 +120,12 @@ namespace EvdaRioLib.Interface.Device {
 
         public override void Close()
 		{
-			// Cleared before Close so an explicit close never schedules a reconnect.
+			// Cleared before Close so an explicit close never schedules a reconnect, and one that a
+			// dropped link has already scheduled is cancelled.
 			m_isConnected = false;
+			Timer reconnectTimer = Interlocked.Exchange(ref m_ReconnectTimer, null);
+			if( reconnectTimer != null )
+				reconnectTimer.Dispose();
 			Close(string.Empty);
         }
 
@@ -416,7 +420,8 @@ namespace EvdaRioLib.Interface.Device {
             }
 			catch( Exception ex )
 			{
-				if( m_Client.Client.Connected )
+				// A Close during the login has already let the client go.
+				if( m_Client != null && m_Client.Client.Connected )
 				{
 					ATrace.ErrorLine(TAG, ex, "ERROR. RecvResAuth() - Failed to disconnect session");
 				}
@@ -649,6 +654,12 @@ namespace EvdaRioLib.Interface.Device {
                         // finish it.
                         if (tmplen + MAX_HEADER > recv_offset)
                         {
+                            // A frame longer than the buffer makes it grow, so the next read has
+                            // room for the rest.
+                            if (recv_stx + tmplen + MAX_HEADER > buf.Length)
+                            {
+                                Array.Resize(ref buf, recv_stx + tmplen + MAX_HEADER);
+                            }
                             ATrace.WriteLine(TAG, HEXDUMP,
                                 "@@@@ DEBUG. Invalid packet length [{0}, {1}]",
                                 length, recv_offset);
