@@ -108,6 +108,7 @@ namespace EvdaRio
             this.Text = "ScanPro Agent 로그";
             this.Load += LogView_Load;
             this.FormClosing += LogView_FormClosing;
+            this.FormClosed += LogView_FormClosed;
             this.ResumeLayout(false);
             this.PerformLayout();
 

@@ -37,6 +37,12 @@ namespace EvdaRio
             m_LogBuffer.Shutdown();
         }
 
+        private void LogView_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            // A closed view takes no more trace lines, so it can be let go.
+            ATrace.OutputLog -= m_fnOutputLog;
+        }
+
         private void btnClear_Click(object sender, EventArgs e)
         {
             txtLog.Clear();

@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Windows.Forms;
 using EvdaRioLib.Diagnostics;
 using Xunit;
@@ -25,6 +26,9 @@ namespace EvdaRio.Tests
                     ui.Invoke(() => { ui.Field<Button>("btnClear").PerformClick(); return 0; });
                     Assert.Equal(string.Empty, ui.Invoke(() => txtLog.Text));
                 }
+
+                // The closed view is no longer a listener.
+                Assert.Null(typeof(ATrace).GetField("OutputLog", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
             }
             finally
             {
