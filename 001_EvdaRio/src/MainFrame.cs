@@ -415,8 +415,9 @@ namespace EvdaRio {
                 this.Invoke(this.m_fnConnect, sender, e);
 
                 // Blocks the service thread until Device_ConnectStateChanged sets m_Wait on
-                // Connected or Disconnected, so the caller gets the outcome of the attempt rather
-                // than the state before it.
+                // Connected or Disconnected, or Connect() sets it when the attempt is cancelled or
+                // fails at once, so the caller gets the outcome of the attempt rather than the
+                // state before it.
                 this.m_Wait.WaitOne();
 
                 e.State = this.m_Device.State;
@@ -600,6 +601,8 @@ namespace EvdaRio {
                 if (dialog.ShowDialog() != DialogResult.OK)
                 {
                     this.mnuConnect.Enabled = this.mnuOption.Enabled = true;
+                    // No state change follows a cancel, so the waiting host call is released here.
+                    this.m_Wait.Set();
 
                     ATrace.WriteLine(TAG, INFO, "INFO. mnuConnect_Click() - Canceled connect");
                     return;
@@ -613,6 +616,7 @@ namespace EvdaRio {
                     {
                         ATrace.ErrorLine(TAG, "ERROR. mnuConnect_Click() - Failed to connect serial port [{0}]", GlobalData.PortName);
                         this.mnuConnect.Enabled = this.mnuOption.Enabled = true;
+                        this.m_Wait.Set();
                         return;
                     }
                     break;
@@ -622,12 +626,14 @@ namespace EvdaRio {
                     {
                         ATrace.ErrorLine(TAG, "ERROR. mnuConnect_Click() - Failed to connect nework [{0}:{1}]", GlobalData.Address, GlobalData.Port);
                         this.mnuConnect.Enabled = this.mnuOption.Enabled = true;
+                        this.m_Wait.Set();
                         return;
                     }
                     break;
             
                 default:
                     ATrace.ErrorLine(TAG, "ERROR. mnuConnect_Click() - Failed to invalid connection method [{0}]", GlobalData.Method);
+                    this.m_Wait.Set();
                     break;
             }
         }
@@ -743,6 +749,7 @@ namespace EvdaRio {
                 catch (Exception)
                 {
                     moCollection = null;
+                    searcher.Dispose();
                     Thread.Sleep(100);
                 }
             }            
@@ -769,6 +776,8 @@ namespace EvdaRio {
 
                 }
             }
+            moCollection.Dispose();
+            searcher.Dispose();
 
             ATrace.WriteLine(TAG, INFO, "INFO. FillPortName()");
         }
@@ -783,17 +792,21 @@ namespace EvdaRio {
         /// </summary>
         private void CheckPortName(object state)
         {
-            this.FillPortName();
-
-            if (!this.m_lstPortNames.Contains(GlobalData.PortName))
+            // Two removals close together queue two checks; they take turns on the port list.
+            lock (this.m_lstPortNames)
             {
-                if (this.InvokeRequired)
+                this.FillPortName();
+
+                if (!this.m_lstPortNames.Contains(GlobalData.PortName))
                 {
-                    this.Invoke(this.m_fnDoDisconnect);
-                }
-                else
-                {
-                    this.Disconnect();
+                    if (this.InvokeRequired)
+                    {
+                        this.Invoke(this.m_fnDoDisconnect);
+                    }
+                    else
+                    {
+                        this.Disconnect();
+                    }
                 }
             }
 

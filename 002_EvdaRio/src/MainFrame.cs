@@ -644,9 +644,9 @@ namespace EvdaRio
 				this.Invoke(m_fnConnect, new object[] { sender, e });
 				// The service thread blocks here until Device_ConnectStateChanged sets m_Wait for
 				// a Connected or Disconnected state, or Connect() sets it when the option dialog
-				// is cancelled. The UI branch below resets m_Wait only when
-				// the device is disconnected, so if it was already connected, an event left set by
-				// an earlier state change lets this wait return at once.
+				// is cancelled or the attempt fails at once. The UI branch below resets m_Wait only
+				// when the device is disconnected, so if it was already connected, an event left set
+				// by an earlier state change lets this wait return at once.
 				m_Wait.WaitOne();
 
 				e.State = m_Device.State;
@@ -832,6 +832,7 @@ namespace EvdaRio
 						   GlobalData.PortName);
 
 						mnuConnect.Enabled = mnuOption.Enabled = true;
+						m_Wait.Set();
 						return;
 					}
 					break;
@@ -843,6 +844,7 @@ namespace EvdaRio
 							GlobalData.Address, GlobalData.Port);
 						
 						mnuConnect.Enabled = mnuOption.Enabled = true;
+						m_Wait.Set();
 						return;
 					}
 					break;
@@ -850,6 +852,7 @@ namespace EvdaRio
 					ATrace.ErrorLine(TAG,
 						@"ERROR. mnuConnect_Click() - Failed to invalid connection method [{0}]",
 						GlobalData.Method);
+					m_Wait.Set();
 					break;
 			}
 		}
@@ -960,6 +963,7 @@ namespace EvdaRio
 	            catch (Exception)
 	            {
 	                objCollection = null;
+	                objSearcher.Dispose();
 	                Thread.Sleep(100);
 	            }
 	        }
@@ -981,6 +985,8 @@ namespace EvdaRio
 					ATrace.WriteLine(TAG, DEBUG, @"$$$ ADD PORT NAME : {0}", objName);
 				}
 			}
+			objCollection.Dispose();
+			objSearcher.Dispose();
 
 			ATrace.WriteLine(TAG, INFO, @"INFO. FillPortName()");
 		}
@@ -991,15 +997,18 @@ namespace EvdaRio
 		/// <param name="state">스레드 풀에 전달되는 스레드 안전 개체</param>
 		private void CheckPortName(object state)
 		{
-			FillPortName();
+			// Two removals close together queue two checks; they take turns on the port list.
+			lock (m_lstPortNames) {
+				FillPortName();
 
-			// 연결 시리얼 포트가 리스트에 없으면 연결 종료합니다.
-			if (!m_lstPortNames.Contains(GlobalData.PortName)) {
-				if (this.InvokeRequired) {
-					// Disconnect touches menus and the tray icon, so it must run on the UI thread.
-					this.Invoke(m_fnDoDisconnect);
-				} else {
-					Disconnect();
+				// 연결 시리얼 포트가 리스트에 없으면 연결 종료합니다.
+				if (!m_lstPortNames.Contains(GlobalData.PortName)) {
+					if (this.InvokeRequired) {
+						// Disconnect touches menus and the tray icon, so it must run on the UI thread.
+						this.Invoke(m_fnDoDisconnect);
+					} else {
+						Disconnect();
+					}
 				}
 			}
 
@@ -1053,9 +1062,9 @@ namespace EvdaRio
 		/// </summary>
 		private void InitCheckDevice()
 		{
-			// Both flags are cleared before the thread starts. ExitCheckDevice stops it only while
-			// m_Thread is non-null and alive.
-			m_isAlive = false;
+			// The run flag is set before the thread starts, so a close right after load still ends
+			// it. ExitCheckDevice stops it only while m_Thread is non-null and alive.
+			m_isAlive = true;
 			m_isConnected = false;
 
 			try {
@@ -1095,8 +1104,7 @@ namespace EvdaRio
 		/// </summary>
 		private void DeviceCheckProc()
 		{
-			// The flag is set inside the thread. ExitCheckDevice clears it to end the loop.
-			m_isAlive = true;
+			// ExitCheckDevice clears the flag to end the loop.
 			m_isConnected = false;
 
 			string[] files = { RFID_FILE_IN, RFID_FILE_OUT, BARCODE_FILE_IN, BARCODE_FILE_OUT };

@@ -1,7 +1,8 @@
 // Stand-in for System.Management (WMI), a Windows service that Mono does not provide. It holds
 // only what EvdaRio calls and answers only its query, the Win32_PnPEntity list, with the serial
 // ports of this machine named as Windows names them: each link COM<n> in the working directory
-// (e.g. made by socat) is one entry, Name "<what it links to> (COM<n>)".
+// (e.g. made by socat) is one entry, Name "<what it links to> (COM<n>)". It holds no WMI handles,
+// so Dispose has nothing to release.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -11,7 +12,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private string m_strQuery;
 
@@ -44,11 +45,15 @@ namespace System.Management
             return new ManagementObjectCollection(objects);
         }
 
+        public void Dispose()
+        {
+        }
+
         [DllImport("libc", SetLastError = true)]
         private static extern int readlink(string path, byte[] buffer, int size);
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private List<ManagementObject> m_lstObjects;
 
@@ -60,6 +65,10 @@ namespace System.Management
         public IEnumerator GetEnumerator()
         {
             return m_lstObjects.GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
     }
 

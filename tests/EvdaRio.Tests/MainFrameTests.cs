@@ -96,7 +96,7 @@ namespace EvdaRio.Tests
         }
 
         [Fact]
-        public async Task CancelledConnectDialogAnswersDisconnected()
+        public async Task CancelledOrFailedConnectAnswersDisconnected()
         {
             GlobalData.LoadData();
             GlobalData.Method = ConnectionMethod.Network;
@@ -111,6 +111,12 @@ namespace EvdaRio.Tests
                 dialog.Invoke(new Action(() => dialog.DialogResult = DialogResult.Cancel));
 
                 Assert.Equal("Disconnected", await connect);
+                Assert.Equal("Disconnected", Http.Body(SERVICE_PORT, "/CheckState"));
+
+                // Port 0 is refused before any connection is tried.
+                GlobalData.Address = "127.0.0.1";
+                GlobalData.Port = 0;
+                Assert.Equal("Disconnected", Http.Body(SERVICE_PORT, "/Connect"));
                 Assert.Equal("Disconnected", Http.Body(SERVICE_PORT, "/CheckState"));
             }
         }
