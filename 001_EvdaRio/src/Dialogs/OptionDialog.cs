@@ -172,6 +172,7 @@ namespace EvdaRio.Dialogs
                 // NumericUpDown throws if the scanned port lies outside 0 to 65535.
                 numPort.Value = _dialog.Port;
             }
+            _dialog.Dispose();
 
             ATrace.WriteLine(TAG, INFO, "INFO. btnScan_Click()");
         }
@@ -290,6 +291,7 @@ namespace EvdaRio.Dialogs
                 catch (Exception)
                 {
                     _Objects = null;
+                    _Searcher.Dispose();
                     Thread.Sleep(100);
                 }
             }
@@ -319,6 +321,8 @@ namespace EvdaRio.Dialogs
                         "$$$ ADD SERIAL PORT : [{0}]", _deviceName);
                 }
             }
+            _Objects.Dispose();
+            _Searcher.Dispose();
 
             ATrace.WriteLine(TAG, INFO, "INFO. InitSerialPort()");
         }
@@ -350,6 +354,7 @@ namespace EvdaRio.Dialogs
                 catch (Exception)
                 {
                     _Objects = null;
+                    _Searcher.Dispose();
                     Thread.Sleep(100);
                 }
             }
@@ -372,6 +377,8 @@ namespace EvdaRio.Dialogs
                     ATrace.WriteLine(TAG, DEBUG, "$$$ ADD SERIAL PORT : {0}", _deviceName);
                 }
             }
+            _Objects.Dispose();
+            _Searcher.Dispose();
 
             UpdateSerialPort(_serialPorts);
 
@@ -387,15 +394,23 @@ namespace EvdaRio.Dialogs
             if (InvokeRequired)
             {
                 // Invoke is synchronous: the worker waits until the UI thread has replaced the
-                // list.
-                Invoke(m_fnUpdateSerialPort, serialPorts);
+                // list. A dialog closed meanwhile has no list to replace, and the result is
+                // dropped.
+                try
+                {
+                    Invoke(m_fnUpdateSerialPort, serialPorts);
+                }
+                catch (InvalidOperationException)
+                {
+                }
                 return;
             }
 
-            // Replacing the items drops the current selection, so a port must be picked again
-            // before OK.
+            // The port picked before stays picked while it is still in the list.
+            object _selected = cbPortName.SelectedItem;
             cbPortName.Items.Clear();
             cbPortName.Items.AddRange(serialPorts.ToArray());
+            cbPortName.SelectedItem = _selected;
 
             ATrace.WriteLine(TAG, INFO, "INFO. UpdateSerialPort()");
         }
