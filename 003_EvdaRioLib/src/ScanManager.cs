@@ -151,7 +151,8 @@ namespace EvdaRioLib
         private Thread m_ParseThread;
 
         /// <summary>
-        /// Set true by the parse thread when it starts. Close clears it to end the polling loop.
+        /// Set true by Create before the parse thread starts. Close clears it to end the polling
+        /// loop.
         /// </summary>
         private bool m_isAliveParse;
 
@@ -263,6 +264,7 @@ namespace EvdaRioLib
         /// </summary>
         public bool Create()
         {
+            m_isAliveParse = true;
             m_ParseThread = new Thread(ParseThreadCallback);
             m_ParseThread.Start();
 
@@ -325,6 +327,7 @@ namespace EvdaRioLib
             m_timerAction.Dispose(reset);
 
             reset.WaitOne();
+            reset.Close();
             m_timerAction = null;
 
             ATrace.WriteLine(TAG, INFO, "INFO. Close()");
@@ -354,7 +357,6 @@ namespace EvdaRioLib
         private void ParseThreadCallback()
         {
             RecvDataItem item = null;
-            m_isAliveParse = true;
 
             ATrace.WriteLine(TAG, INFO, "+++ INFO. ParseThreadCallback()");
             while (m_isAliveParse)

@@ -28,6 +28,11 @@ namespace EvdaRioLib.Interface.Device
 
         private SerialDataReceivedEventHandler m_fnDataReceived;
 
+        /// <summary>
+        /// Keeps the bytes of a character that a read splits until the next read completes it.
+        /// </summary>
+        private Decoder m_Decoder;
+
         #endregion Fields
 
         #region Constructors
@@ -36,6 +41,7 @@ namespace EvdaRioLib.Interface.Device
         {
             m_Port = null;
             m_fnDataReceived = new SerialDataReceivedEventHandler(Port_DataReceived);
+            m_Decoder = Encoding.UTF8.GetDecoder();
         }
 
         #endregion Constructors
@@ -137,7 +143,8 @@ namespace EvdaRioLib.Interface.Device
                 // Only the nSize bytes actually read are scrubbed, and CONTROLCHARS bytes become
                 // spaces before decoding.
                 data = HexUtil.ReplaceAll(data, 0, nSize, CONTROLCHARS, (byte)' ');
-                strData = Encoding.UTF8.GetString(data, 0, nSize);
+                char[] chars = new char[m_Decoder.GetCharCount(data, 0, nSize)];
+                strData = new string(chars, 0, m_Decoder.GetChars(data, 0, nSize, chars, 0));
 
                 ATrace.WriteLine(TAG, IODUMP, "RECV. [{0}]", StringUtil.GetDebug(strData));
                 PushReadData(strData);
