@@ -21,20 +21,31 @@ namespace EvdaRio.Tests
             throw new TimeoutException("no " + state);
         }
 
+        private static void WaitLine(BlockingCollection<string> lines, string text)
+        {
+            string line;
+            while (lines.TryTake(out line, TimeSpan.FromSeconds(30)))
+            {
+                if (line.Contains(text))
+                    return;
+            }
+            throw new TimeoutException("no " + text);
+        }
+
         /// <summary>
-        /// Runs the test with an event that a trace line holding the text sets.
+        /// Runs the test with the trace lines of the devices, up to their I/O level.
         /// </summary>
-        private static void WatchingTrace(string text, Action<ManualResetEventSlim> test)
+        private static void WatchingTrace(Action<BlockingCollection<string>> test)
         {
             int level = ATrace.Level;
-            var seen = new ManualResetEventSlim();
-            ATrace.OutputLogEventHandler watch = msg => { if (msg.Contains(text)) seen.Set(); };
+            var lines = new BlockingCollection<string>();
+            ATrace.OutputLogEventHandler watch = lines.Add;
             UiThread.DetachTraceViews();
-            ATrace.Level = 3;
+            ATrace.Level = 4;
             ATrace.OutputLog += watch;
             try
             {
-                test(seen);
+                test(lines);
             }
             finally
             {
@@ -98,7 +109,7 @@ namespace EvdaRio.Tests
         [Fact]
         public void CloseCancelsTheReconnectOfADroppedLink()
         {
-            WatchingTrace("[NetworkDevice] INFO. Close([", dropped =>
+            WatchingTrace(lines =>
             {
                 using (var reader = new FakeReader())
                 {
@@ -114,7 +125,7 @@ namespace EvdaRio.Tests
                     // comes in that moment, or in a later try that the reader hangs up on.
                     reader.IsRefusing = true;
                     reader.Drop();
-                    Assert.True(dropped.Wait(TimeSpan.FromSeconds(30)));
+                    WaitLine(lines, "[NetworkDevice] INFO. Close([");
                     device.Close();
                     reader.IsRefusing = false;
 
@@ -127,19 +138,22 @@ namespace EvdaRio.Tests
         [Fact]
         public void CloseDuringTheLoginEndsIt()
         {
-            WatchingTrace("EndConnect() - Failed to receive response auth", ended =>
+            WatchingTrace(lines =>
             {
                 using (var reader = new FakeReader(null))
                 {
                     var device = new DeviceManager();
 
-                    Assert.True(device.ConnectNetwork("127.0.0.1", reader.Port, "1234", false));
-                    Assert.True(reader.WaitLogin(TimeSpan.FromSeconds(30)));
-                    device.Close();
-
-                    // The login that waited for the answer ends, and the process goes on.
-                    Assert.True(ended.Wait(TimeSpan.FromSeconds(30)));
-                    Assert.Equal(ConnectState.Disconnected, device.State);
+                    // The close comes while the login waits for the reader's answer, at one of a
+                    // few points in it: a few rounds. The login ends, and the process goes on.
+                    for (int i = 0; i < 3; i++)
+                    {
+                        Assert.True(device.ConnectNetwork("127.0.0.1", reader.Port, "1234", false));
+                        WaitLine(lines, "INFO. SendReqAuth()");
+                        device.Close();
+                        WaitLine(lines, "ERROR. EndConnect() - Failed to");
+                        Assert.Equal(ConnectState.Disconnected, device.State);
+                    }
                 }
             });
         }

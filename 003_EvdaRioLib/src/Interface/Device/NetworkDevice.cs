@@ -311,20 +311,30 @@ namespace EvdaRioLib.Interface.Device {
 				return;
 			}
 
-			m_Stream			= m_Client.GetStream();
-			m_Stream.ReadTimeout= RECV_TIMEOUT;
-
-			// Login runs on the connect callback thread, so it blocks that thread for up to
-			// RECV_TIMEOUT.
-			if( !SendReqAuth() )
+			try
 			{
-				ATrace.ErrorLine(TAG, "ERROR. EndConnect() - Failed to send request auth");
-				return;
+				m_Stream			= m_Client.GetStream();
+				m_Stream.ReadTimeout= RECV_TIMEOUT;
+
+				// Login runs on the connect callback thread, so it blocks that thread for up to
+				// RECV_TIMEOUT.
+				if( !SendReqAuth() )
+				{
+					ATrace.ErrorLine(TAG, "ERROR. EndConnect() - Failed to send request auth");
+					return;
+				}
+
+				if( !RecvResAuth() )
+				{
+					ATrace.ErrorLine(TAG, "ERROR. EndConnect() - Failed to receive response auth");
+					return;
+				}
 			}
-
-			if( !RecvResAuth() )
+			catch( Exception ex )
 			{
-				ATrace.ErrorLine(TAG, "ERROR. EndConnect() - Failed to receive response auth");
+				// A Close during the login takes the client and stream away under it.
+				ATrace.ErrorLine(TAG, ex, "ERROR. EndConnect() - Failed to log in");
+				Close(ex.Message);
 				return;
 			}
 
@@ -420,8 +430,7 @@ namespace EvdaRioLib.Interface.Device {
             }
 			catch( Exception ex )
 			{
-				// A Close during the login has already let the client go.
-				if( m_Client != null && m_Client.Client.Connected )
+				if( m_Client.Client.Connected )
 				{
 					ATrace.ErrorLine(TAG, ex, "ERROR. RecvResAuth() - Failed to disconnect session");
 				}
