@@ -10,8 +10,8 @@ set -euo pipefail
 top=$(cd "$(dirname "$0")" && pwd)
 
 case "${1:-}" in
-    evdario)     dir=001_EvdaRio/bin/Debug/net48;        exe=EvdaRio.exe ;;
-    at388config) dir=004_AT388ConfigUtil/bin/Debug/net48; exe=AT388ConfigUtil.exe ;;
+    evdario)     dir=EvdaRio/bin/Debug/net48;            exe=EvdaRio.exe ;;
+    at388config) dir=AT388ConfigUtil/bin/Debug/net48;    exe=AT388ConfigUtil.exe ;;
     device)      dir=stubs/AT388Device/bin/Debug/net48;  exe=AT388Device.exe ;;
     *) sed -n 2,5p "$0"; exit 2 ;;
 esac
