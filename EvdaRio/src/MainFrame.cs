@@ -882,7 +882,7 @@ namespace EvdaRio
 				// 레지스트리 에디터를 엽니다.
 				using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey(APP_REG_PATH)) {
 					// 로그 보기를 보여줄지 여부를 레지스트리에서 읽습니다. 기본값은 false입니다.
-					m_showLogView = ((int)regKey.GetValue(KEY_SHOW_LOG_VIEW, (int)0)) > 0 ? true : false;
+					m_showLogView = (int)regKey.GetValue(KEY_SHOW_LOG_VIEW, 0) > 0;
 					ATrace.WriteLine(TAG, DEBUG, @"LOAD. Show Log View : {0}", m_showLogView);
 
 					// 로그 출력 수준을 레지스트리에서 읽습니다. 기본값은 3입니다.
@@ -1271,7 +1271,7 @@ namespace EvdaRio
 			this.mnuShowLog = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnuAbout = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnuExit = new System.Windows.Forms.ToolStripMenuItem();
-            System.Windows.Forms.ToolStripSeparator toolStripMenuItem1 = new System.Windows.Forms.ToolStripSeparator();
+            System.Windows.Forms.ToolStripSeparator mnuSep1 = new System.Windows.Forms.ToolStripSeparator();
             System.Windows.Forms.ToolStripSeparator mnuSep2 = new System.Windows.Forms.ToolStripSeparator();
             System.Windows.Forms.ToolStripSeparator mnuSep3 = new System.Windows.Forms.ToolStripSeparator();
 			this.mnuPopup.SuspendLayout();
@@ -1279,8 +1279,8 @@ namespace EvdaRio
 			// 
 			// mnuSep1
 			// 
-			toolStripMenuItem1.Name = "mnuSep1";
-			toolStripMenuItem1.Size = new System.Drawing.Size(228, 6);
+			mnuSep1.Name = "mnuSep1";
+			mnuSep1.Size = new System.Drawing.Size(228, 6);
 			// 
 			// mnuSep2
 			// 
@@ -1303,7 +1303,7 @@ namespace EvdaRio
 			// 
 			this.mnuPopup.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.mnuConnect,
-            toolStripMenuItem1,
+            mnuSep1,
             this.mnuOption,
             this.mnuShowLog,
             mnuSep2,
