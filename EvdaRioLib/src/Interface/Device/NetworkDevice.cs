@@ -223,7 +223,7 @@ namespace EvdaRioLib.Interface.Device {
         public override void Write(string data)
         {
 			byte[] buf		= null;
-			byte[] x		= null;
+			byte[] body		= null;
 			byte[] length	= null;
 			int datalen		= 0;
 			
@@ -241,8 +241,8 @@ namespace EvdaRioLib.Interface.Device {
                 }
                 else
                 {
-                    x = Encoding.UTF8.GetBytes(data);
-                    datalen = x.Length;
+                    body = Encoding.UTF8.GetBytes(data);
+                    datalen = body.Length;
                 }
 
                 // The length is cast to UInt16, so bodies longer than 65535 bytes wrap. Byte order
@@ -257,7 +257,7 @@ namespace EvdaRioLib.Interface.Device {
                 Array.Copy(length, 0, buf, MAX_SESSION, length.Length);
                 if (datalen > 0)
                 {
-                    Array.Copy(x, 0, buf, MAX_HEADER, datalen);
+                    Array.Copy(body, 0, buf, MAX_HEADER, datalen);
                 }
 
                 m_Stream.Write(buf, 0, buf.Length);
@@ -502,17 +502,17 @@ namespace EvdaRioLib.Interface.Device {
 				return false;
 			}	
 
-			string h = string.Empty;
+			string session = string.Empty;
 			for(int i = 1; i < tok.Length; ++i)
 			{
 				if( tok[i].StartsWith(NAME_SESSION) )
 				{
-					h = GetValue(tok[i], ":");
+					session = GetValue(tok[i], ":");
 					break;
 				}
 			}
 
-			if( h == string.Empty )
+			if( session == string.Empty )
 			{
 				ATrace.ErrorLine(TAG, "ERROR. RecvResAuth() - Failed to invalid response auth info [{0}, {1}]", code, msg);
 				Close("Failed to not found session");
@@ -523,7 +523,7 @@ namespace EvdaRioLib.Interface.Device {
 			{
 				// The hex session from the server becomes the frame prefix used by both Write and
 				// the receive parser.
-				m_Session = HexUtil.ToArray(h);
+				m_Session = HexUtil.ToArray(session);
 			}
 			catch(Exception ex)
 			{
@@ -602,7 +602,7 @@ namespace EvdaRioLib.Interface.Device {
 			int recv_stx		= -1;
 
 			byte[] buf		= new byte[RECV_BUFFER];
-			int recv_idx	= 0;
+			int recv_space	= 0;
 			int recv_size	= 0;
 			int recv_offset	= 0;
 
@@ -623,10 +623,9 @@ namespace EvdaRioLib.Interface.Device {
                         continue;
                     }
 
-                    // The size of the free space left in the buffer, not an index; a partial frame
-                    // already sits at the front of the buffer.
-                    recv_idx = buf.Length - recv_offset;
-                    recv_size = m_Stream.Read(buf, recv_offset, recv_idx);
+                    // A partial frame already sits at the front of the buffer.
+                    recv_space = buf.Length - recv_offset;
+                    recv_size = m_Stream.Read(buf, recv_offset, recv_space);
 
                     if (recv_size <= 0)
                     {
@@ -656,18 +655,16 @@ namespace EvdaRioLib.Interface.Device {
                             break;
                         }
 
-                        ushort tmplen = BitConverter.ToUInt16(buf, recv_stx + m_Session.Length);
-
-                        length = tmplen;
+                        length = BitConverter.ToUInt16(buf, recv_stx + m_Session.Length);
                         // Incomplete frame: stop here and keep the bytes so the next read can
                         // finish it.
-                        if (tmplen + MAX_HEADER > recv_offset)
+                        if (length + MAX_HEADER > recv_offset)
                         {
                             // A frame longer than the buffer makes it grow, so the next read has
                             // room for the rest.
-                            if (recv_stx + tmplen + MAX_HEADER > buf.Length)
+                            if (recv_stx + length + MAX_HEADER > buf.Length)
                             {
-                                Array.Resize(ref buf, recv_stx + tmplen + MAX_HEADER);
+                                Array.Resize(ref buf, recv_stx + length + MAX_HEADER);
                             }
                             ATrace.WriteLine(TAG, HEXDUMP,
                                 "@@@@ DEBUG. Invalid packet length [{0}, {1}]",
@@ -747,8 +744,8 @@ namespace EvdaRioLib.Interface.Device {
 		{
 			// Environment.TickCount wraps, but the subtraction still gives the right elapsed time
 			// across the wrap.
-			int curtick = Environment.TickCount - m_nLastTick;
-			if( curtick < RECHECK_TIME )
+			int elapsed = Environment.TickCount - m_nLastTick;
+			if( elapsed < RECHECK_TIME )
 			{
 				return;
 			}
