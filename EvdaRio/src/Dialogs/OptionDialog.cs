@@ -41,7 +41,7 @@ namespace EvdaRio.Dialogs
         /// <summary>
         /// Created once and reused for every device-change event and every cross-thread update.
         /// </summary>
-        private WaitCallback m_fnFlashSerialPort;
+        private WaitCallback m_fnRefreshSerialPort;
         private Action<List<string>> m_fnUpdateSerialPort;
 
         private bool m_isChanged;
@@ -55,7 +55,7 @@ namespace EvdaRio.Dialogs
             InitializeComponent();
 
             // Callback Functions 
-            m_fnFlashSerialPort = new WaitCallback(FlashSerialPort);
+            m_fnRefreshSerialPort = new WaitCallback(RefreshSerialPort);
             m_fnUpdateSerialPort = new Action<List<string>>(UpdateSerialPort);
 
             // 선언 변수 초기화
@@ -156,7 +156,7 @@ namespace EvdaRio.Dialogs
         /// <summary>
         /// Runs the WMI query on the UI thread, so the dialog blocks until it returns.
         /// </summary>
-        private void btnReflash_Click(object sender, EventArgs e)
+        private void btnRefresh_Click(object sender, EventArgs e)
         {
             InitSerialPort();
             ATrace.WriteLine(TAG, INFO, "INFO. btnScan_Click()");
@@ -332,7 +332,7 @@ namespace EvdaRio.Dialogs
         /// 장치 관리자에서 시리얼 포트 목록 탐색 
         /// </summary>
         /// <param name="state"></param>
-        private void FlashSerialPort(object state)
+        private void RefreshSerialPort(object state)
         {
             // Runs on a thread-pool thread, so it builds a plain list and touches no controls
             // until UpdateSerialPort.
@@ -382,7 +382,7 @@ namespace EvdaRio.Dialogs
 
             UpdateSerialPort(_serialPorts);
 
-            ATrace.WriteLine(TAG, INFO, "INFO. FlashSerialPort()");
+            ATrace.WriteLine(TAG, INFO, "INFO. RefreshSerialPort()");
         }
 
         /// <summary>
@@ -435,7 +435,7 @@ namespace EvdaRio.Dialogs
                     {
                         // The WMI query runs off the UI thread. Each event queues its own scan, so
                         // the scan that finishes last sets the list.
-                        ThreadPool.QueueUserWorkItem(m_fnFlashSerialPort);
+                        ThreadPool.QueueUserWorkItem(m_fnRefreshSerialPort);
 
                         ATrace.WriteLine(TAG, INFO, "EVENT. WM_DEVICECHANGE");
                     }
@@ -469,7 +469,7 @@ namespace EvdaRio.Dialogs
             this.rdMethodNetwork = new System.Windows.Forms.RadioButton();
             this.rdMethodSerialPort = new System.Windows.Forms.RadioButton();
             this.grpSerialPort = new System.Windows.Forms.GroupBox();
-            this.btnReflash = new System.Windows.Forms.Button();
+            this.btnRefresh = new System.Windows.Forms.Button();
             this.cbPortName = new System.Windows.Forms.ComboBox();
             this.lblPortName = new System.Windows.Forms.Label();
             this.grpNetwork = new System.Windows.Forms.GroupBox();
@@ -538,7 +538,7 @@ namespace EvdaRio.Dialogs
             // 
             // grpSerialPort
             // 
-            this.grpSerialPort.Controls.Add(this.btnReflash);
+            this.grpSerialPort.Controls.Add(this.btnRefresh);
             this.grpSerialPort.Controls.Add(this.cbPortName);
             this.grpSerialPort.Controls.Add(this.lblPortName);
             this.grpSerialPort.Location = new System.Drawing.Point(12, 68);
@@ -548,15 +548,15 @@ namespace EvdaRio.Dialogs
             this.grpSerialPort.TabStop = false;
             this.grpSerialPort.Text = "시리얼포트 설정";
             // 
-            // btnReflash
+            // btnRefresh
             // 
-            this.btnReflash.Location = new System.Drawing.Point(344, 18);
-            this.btnReflash.Name = "btnReflash";
-            this.btnReflash.Size = new System.Drawing.Size(70, 23);
-            this.btnReflash.TabIndex = 2;
-            this.btnReflash.Text = "재검색(&R)";
-            this.btnReflash.UseVisualStyleBackColor = true;
-            this.btnReflash.Click += new System.EventHandler(this.btnReflash_Click);
+            this.btnRefresh.Location = new System.Drawing.Point(344, 18);
+            this.btnRefresh.Name = "btnRefresh";
+            this.btnRefresh.Size = new System.Drawing.Size(70, 23);
+            this.btnRefresh.TabIndex = 2;
+            this.btnRefresh.Text = "재검색(&R)";
+            this.btnRefresh.UseVisualStyleBackColor = true;
+            this.btnRefresh.Click += new System.EventHandler(this.btnRefresh_Click);
             // 
             // cbPortName
             // 
@@ -845,7 +845,7 @@ namespace EvdaRio.Dialogs
         private System.Windows.Forms.Label lblPort;
         private System.Windows.Forms.TextBox txtPassword;
         private System.Windows.Forms.Label lblPassword;
-        private System.Windows.Forms.Button btnReflash;
+        private System.Windows.Forms.Button btnRefresh;
         private System.Windows.Forms.GroupBox grpLog;
         private System.Windows.Forms.Button btnSaveFile;
         private System.Windows.Forms.TextBox txtFileName;
