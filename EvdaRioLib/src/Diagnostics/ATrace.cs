@@ -51,7 +51,7 @@ namespace EvdaRioLib.Diagnostics
         /// Set true by StartUp before the log thread starts and cleared by Shutdown; the thread
         /// drains the queue and exits once it is false.
         /// </summary>
-        private static bool m_isAlived = false;
+        private static bool m_isAlive = false;
 
         private static string m_strLogPath = string.Empty;
 
@@ -94,7 +94,7 @@ namespace EvdaRioLib.Diagnostics
             m_strLogPath = Path.Combine(Path.GetDirectoryName(assembly.Location), path);
             m_strLogFilePrefix = Path.GetFileNameWithoutExtension(assembly.Location);
             m_Queue = new Queue<LogItem>();
-            m_isAlived = true;
+            m_isAlive = true;
 
             m_LogThread = new Thread(new ThreadStart(LogThread));
             m_LogThread.Start();
@@ -108,7 +108,7 @@ namespace EvdaRioLib.Diagnostics
         {
             if (m_LogThread != null)
             {
-                m_isAlived = false;
+                m_isAlive = false;
                 m_LogThread.Join();
             }
             m_LogThread = null;
@@ -419,7 +419,7 @@ namespace EvdaRioLib.Diagnostics
                 CloseLogFile();
             }
 
-            while (m_isAlived)
+            while (m_isAlive)
             {
                 // Count is read without the lock; only one thread dequeues, so a nonzero count
                 // means there is an item to take.
