@@ -158,7 +158,7 @@ namespace EvdaRioLib
 
         #endregion Fields
 
-        #region Public events
+        #region Public classes
 
         public class ScanDeviceEventArgs : EventArgs
         {
@@ -219,7 +219,7 @@ namespace EvdaRioLib
             #endregion Public properties
         }
 
-        #endregion Public events
+        #endregion Public classes
 
         #region Public events
 
