@@ -313,7 +313,7 @@ namespace EvdaRioLib
             // Due time 0 sends the first search at once, then again every SCAN_INTERVAL (1000 ms).
             m_timerAction = new System.Threading.Timer(ActionTimerCallback, null, 0, SCAN_INTERVAL);
 
-            ATrace.WriteLine(TAG, INFO, "INFO. Close()");
+            ATrace.WriteLine(TAG, INFO, "INFO. Start()");
         }
 
         public void Stop()
@@ -330,7 +330,7 @@ namespace EvdaRioLib
             reset.Close();
             m_timerAction = null;
 
-            ATrace.WriteLine(TAG, INFO, "INFO. Close()");
+            ATrace.WriteLine(TAG, INFO, "INFO. Stop()");
         }
 
         #endregion Public methods

@@ -159,7 +159,7 @@ namespace EvdaRio.Dialogs
         private void btnRefresh_Click(object sender, EventArgs e)
         {
             InitSerialPort();
-            ATrace.WriteLine(TAG, INFO, "INFO. btnScan_Click()");
+            ATrace.WriteLine(TAG, INFO, "INFO. btnRefresh_Click()");
         }
 
         private void btnScan_Click(object sender, EventArgs e)
